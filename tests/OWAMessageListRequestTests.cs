@@ -12,7 +12,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Starts the stand-in OWA server on a free local port over a mailbox file that the test writes.
+    /// Sets up the stand-in OWA server on a free local port over a mailbox file that the test writes.
     /// </summary>
     public sealed class StandIn : IDisposable
     {
@@ -28,7 +28,12 @@ namespace Tests
             this.Prefix = "http://localhost:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
             probe.Stop();
             this.server = new OWAServer(this.Prefix, this.Mailbox, "EXAMPLE\\jdoe", "secret");
+        }
+
+        public StandIn Start()
+        {
             this.server.Start();
+            return this;
         }
 
         public Uri Inbox
@@ -56,7 +61,7 @@ namespace Tests
             using (var standIn = new StandIn(
                 "2026-12-10 09:15\tAlice <alice@example.com>\tFigures\t12 KB\tattachment\tbody",
                 "2026-12-12 11:45\tCarol & Sons\tOffer: 2 < 3\t5 KB\tunread,high\tbody",
-                "2026-12-11 14:02\tBob\tLunch\t2 KB\tunread\tbody"))
+                "2026-12-11 14:02\tBob\tLunch\t2 KB\tunread\tbody").Start())
             {
                 var messages = standIn.Request("secret").Request();
 
@@ -80,7 +85,7 @@ namespace Tests
         [Fact]
         public void RequestWithAWrongPasswordFailsWith401()
         {
-            using (var standIn = new StandIn("2026-12-10 09:15\tAlice\tFigures\t12 KB\tunread\tbody"))
+            using (var standIn = new StandIn("2026-12-10 09:15\tAlice\tFigures\t12 KB\tunread\tbody").Start())
             {
                 var ex = Assert.Throws<WebException>(() => standIn.Request("wrong").Request());
                 Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)ex.Response).StatusCode);

@@ -130,6 +130,7 @@ namespace OWANotifier
             this.lblSubject.Size = new Size(284, 37);
             this.lblSubject.TabIndex = 5;
             this.lblSubject.Text = "No Subject";
+            this.lblSubject.UseMnemonic = false;
             this.lblSubject.DoubleClick += new System.EventHandler(this.NewMessageForm_DoubleClick);
             // 
             // lblFrom
@@ -142,6 +143,7 @@ namespace OWANotifier
             this.lblFrom.Size = new Size(59, 13);
             this.lblFrom.TabIndex = 6;
             this.lblFrom.Text = "Someone";
+            this.lblFrom.UseMnemonic = false;
             this.lblFrom.DoubleClick += new System.EventHandler(this.NewMessageForm_DoubleClick);
             // 
             // lblCount
@@ -149,7 +151,7 @@ namespace OWANotifier
             this.lblCount.Font = new Font("Microsoft Sans Serif", 9.75F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
             this.lblCount.Location = new Point(286, 5);
             this.lblCount.Name = "lblCount";
-            this.lblCount.Size = new Size(76, 13);
+            this.lblCount.Size = new Size(76, 16);
             this.lblCount.TabIndex = 7;
             this.lblCount.Text = "1 of 13";
             this.lblCount.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
@@ -174,7 +176,7 @@ namespace OWANotifier
             this.FormToaster.Deccelerate = true;
             this.FormToaster.Enabled = true;
             this.FormToaster.ParentForm = this;
-            this.FormToaster.Position = ToasterTray.ToastPosition.TopLeft;
+            this.FormToaster.Position = ToasterTray.ToastPosition.BottomRight;
             this.FormToaster.StartOpacity = 0;
             this.FormToaster.StartSpeed = 490;
             this.FormToaster.TrayOffset = 0;
@@ -355,7 +357,10 @@ namespace OWANotifier
         /// </summary>
         private void st_Tick(object sender, EventArgs e)
         {
-            if (this.FormToaster.CompletelyShown)
+            // The timer ticks on its own thread; the bound controls are moved on the form's thread.
+            if (this.InvokeRequired)
+                this.BeginInvoke(new EventHandler(this.st_Tick), sender, e);
+            else if (this.FormToaster.CompletelyShown)
             {
                 // The close countdown is checked before the roll countdown, so the form closes on
                 // the tick it reaches zero even if a roll is due.
