@@ -332,9 +332,7 @@ namespace WinFormsUtil
 
     public static Control GetChildControl(DataGridViewRow dr)
     {
-      // This reads the row's Tag, while the column stores its tag on the cell, so a row tagged
-      // only by this column returns null.
-      ExpanderDataGridViewCellTag tag = dr.Tag as ExpanderDataGridViewCellTag;
+      ExpanderDataGridViewCellTag tag = dr.Cells.Cast<DataGridViewCell>().Select(c => c.Tag).OfType<ExpanderDataGridViewCellTag>().FirstOrDefault();
       if (tag != null && tag.ChildControl != null)
       {
         if (tag.ChildControl is Panel)

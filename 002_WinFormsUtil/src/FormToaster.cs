@@ -262,8 +262,7 @@ namespace WinFormsUtil
 					// This runs on a worker thread. The flag turns off the cross-thread check
 					// process-wide before the form is moved on that thread.
 					Control.CheckForIllegalCrossThreadCalls = false;
-					this.ParentForm.Location = currentRectangle.Location;
-					this.ParentForm.Size = currentRectangle.Size;
+					this.ParentForm.Bounds = currentRectangle;
 					this.ParentForm.Opacity = currentOpacity;
 					Application.DoEvents();
 					Thread.Sleep(animationDelay);
@@ -278,8 +277,7 @@ namespace WinFormsUtil
 				}
 
 				Control.CheckForIllegalCrossThreadCalls = false;
-				this.ParentForm.Location = finalRectangle.Location;
-				this.ParentForm.Size = finalRectangle.Size;
+				this.ParentForm.Bounds = finalRectangle;
 				this.ParentForm.Opacity = finalOpacity;
 			}
 		}
