@@ -142,14 +142,12 @@ namespace OWAStubServer
         string MessagePage(string id)
         {
             int index;
-            var lines = File.ReadAllLines(this.mailbox);
-            var messages = lines.Select((l, n) => n).Where(n => lines[n].Trim().Length > 0).ToArray();
+            var messages = this.ReadMailbox();
             if (!int.TryParse(id, out index) || index < 1 || index > messages.Length)
                 return null;
-            string[] m = lines[messages[index - 1]].Split('\t');
+            string[] m = messages[index - 1];
             m[4] = string.Join(",", m[4].Split(',').Where(f => f.Trim() != "unread"));
-            lines[messages[index - 1]] = string.Join("\t", m);
-            File.WriteAllLines(this.mailbox, lines);
+            File.WriteAllLines(this.mailbox, messages.Select(l => string.Join("\t", l)));
             return "<HTML><HEAD><TITLE>" + Enc(m[2]) + "</TITLE></HEAD><BODY>\r\n<P>From: " + Enc(m[1]) + "<BR>Subject: " + Enc(m[2])
                 + "<BR>Received: " + Enc(m[0]) + "</P>\r\n<P>" + Enc(m.Length > 5 ? m[5] : "") + "</P>\r\n</BODY></HTML>\r\n";
         }
