@@ -21,7 +21,8 @@ namespace Tests
 
         static FormToaster Show(Form form, ToasterTray.ToastPosition position, int autoCloseDelay)
         {
-            var toaster = new FormToaster { ParentForm = form, Position = position, AutoCloseDelay = autoCloseDelay };
+            var toaster = new FormToaster { ContainerControl = form, Position = position, AutoCloseDelay = autoCloseDelay };
+            toaster.EndInit();
             form.Show();
             return toaster;
         }
@@ -30,14 +31,17 @@ namespace Tests
         {
             foreach (var toaster in toasters)
             {
+                var closing = DateTime.Now;
                 toaster.ParentForm.Close();
-                UI.Pump(() => toaster.CompletelyClosed);
+                Assert.True(UI.Pump(() => toaster.CompletelyClosed));
+                Assert.True(DateTime.Now - closing < TimeSpan.FromSeconds(5));
             }
         }
 
         [Fact]
         public void AFormToasterBringsItsFormToItsCornerAndClosesItAfterTheDelay()
         {
+            Control.CheckForIllegalCrossThreadCalls = true;
             var form = NewForm(100);
             var toaster = Show(form, ToasterTray.ToastPosition.BottomRight, 1500);
 
@@ -48,6 +52,8 @@ namespace Tests
             Assert.Equal(corner, form.Bounds);
             Assert.True(form.Visible);
             Assert.True(UI.Pump(() => toaster.CompletelyClosed));
+            Assert.True(Control.CheckForIllegalCrossThreadCalls);
+            Control.CheckForIllegalCrossThreadCalls = false;
         }
 
         [Fact]

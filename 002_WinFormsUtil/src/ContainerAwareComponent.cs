@@ -77,6 +77,7 @@ namespace WinFormsUtil
     [Browsable(false)]
     public ContainerControl ContainerControl {
       get { return containerControl; }
+      set { containerControl = value; }
     }
     [Browsable(true)]
     public string ContainerControlName {

@@ -259,11 +259,13 @@ namespace WinFormsUtil
 					currentRectangle.Width = (int)Math.Round(initialRectangle.Width * (1 - r) + finalRectangle.Width * r);
 					currentRectangle.Height = (int)Math.Round(initialRectangle.Height * (1 - r) + finalRectangle.Height * r);
 
-					// This runs on a worker thread. The flag turns off the cross-thread check
-					// process-wide before the form is moved on that thread.
-					Control.CheckForIllegalCrossThreadCalls = false;
-					this.ParentForm.Bounds = currentRectangle;
-					this.ParentForm.Opacity = currentOpacity;
+					// This runs on a worker thread, so the form is moved on its own thread.
+					if (this.ParentForm.IsHandleCreated)
+						this.ParentForm.Invoke((MethodInvoker)delegate
+						{
+							this.ParentForm.Bounds = currentRectangle;
+							this.ParentForm.Opacity = currentOpacity;
+						});
 					Application.DoEvents();
 					Thread.Sleep(animationDelay);
 
@@ -276,9 +278,12 @@ namespace WinFormsUtil
 					if (t > t1) t = t1;
 				}
 
-				Control.CheckForIllegalCrossThreadCalls = false;
-				this.ParentForm.Bounds = finalRectangle;
-				this.ParentForm.Opacity = finalOpacity;
+				if (this.ParentForm.IsHandleCreated)
+					this.ParentForm.Invoke((MethodInvoker)delegate
+					{
+						this.ParentForm.Bounds = finalRectangle;
+						this.ParentForm.Opacity = finalOpacity;
+					});
 			}
 		}
 
@@ -304,9 +309,10 @@ namespace WinFormsUtil
 
 				Thread closeThread = new Thread(new ThreadStart(closeForm));
 				closeThread.Start();
-				// Blocks the closing handler for up to 10 seconds so the form stays open while the
-				// closing animation plays.
-				closeThread.Join(10000);
+				// Holds the closing handler for up to 10 seconds so the form stays open while the
+				// closing animation plays, pumping the messages that move the form.
+				DateTime until = DateTime.Now.AddSeconds(10);
+				while (!closeThread.Join(animationDelay) && DateTime.Now < until) Application.DoEvents();
 			}
 			else
 			{
@@ -365,8 +371,7 @@ namespace WinFormsUtil
 					{
 						if (DateTime.Now.Subtract(startTime).TotalMilliseconds >= autoCloseDelay)
 						{
-							Control.CheckForIllegalCrossThreadCalls = false;
-							ParentForm.Close();
+							ParentForm.Invoke((MethodInvoker)ParentForm.Close);
 							break;
 						}
 					}
@@ -392,7 +397,7 @@ namespace WinFormsUtil
 						// The form starts with zero height at the bottom edge of its final spot
 						// and grows upward to its full height. For top positions, the top edge
 						// stays fixed and the form grows downward.
-						initialRectangle = new Rectangle((r.Width - ParentForm.Width) / 2, (r.Height + ParentForm.Height) / 2, ParentForm.Width, 0);
+						initialRectangle = new Rectangle(r.X + (r.Width - ParentForm.Width) / 2, r.Y + (r.Height + ParentForm.Height) / 2, ParentForm.Width, 0);
 						finalRectangle = new Rectangle(initialRectangle.X, initialRectangle.Y - ParentForm.Height, initialRectangle.Width, ParentForm.Height);
 						break;
 
@@ -402,24 +407,24 @@ namespace WinFormsUtil
 						break;
 
 					case ToasterTray.ToastPosition.BottomLeft:
-						// Positions are measured from the working area's size, not its origin, and
-						// sit 16 pixels in from the side edge.
-						initialRectangle = new Rectangle(16, r.Height - offset, ParentForm.Width, 0);
+						// Positions are measured from the working area's edges and sit 16 pixels in
+						// from the side edge.
+						initialRectangle = new Rectangle(r.Left + 16, r.Bottom - offset, ParentForm.Width, 0);
 						finalRectangle = new Rectangle(initialRectangle.X, initialRectangle.Y - ParentForm.Height, initialRectangle.Width, ParentForm.Height);
 						break;
 
 					case ToasterTray.ToastPosition.BottomRight:
-						initialRectangle = new Rectangle(r.Width - ParentForm.Width - 16, r.Height - offset, ParentForm.Width, 0);
+						initialRectangle = new Rectangle(r.Right - ParentForm.Width - 16, r.Bottom - offset, ParentForm.Width, 0);
 						finalRectangle = new Rectangle(initialRectangle.X, initialRectangle.Y - ParentForm.Height, initialRectangle.Width, ParentForm.Height);
 						break;
 
 					case ToasterTray.ToastPosition.TopLeft:
-						initialRectangle = new Rectangle(16, offset, ParentForm.Width, 0);
+						initialRectangle = new Rectangle(r.Left + 16, r.Top + offset, ParentForm.Width, 0);
 						finalRectangle = new Rectangle(initialRectangle.X, initialRectangle.Y, initialRectangle.Width, ParentForm.Height);
 						break;
 
 					case ToasterTray.ToastPosition.TopRight:
-						initialRectangle = new Rectangle(r.Width - ParentForm.Width - 16, offset, ParentForm.Width, 0);
+						initialRectangle = new Rectangle(r.Right - ParentForm.Width - 16, r.Top + offset, ParentForm.Width, 0);
 						finalRectangle = new Rectangle(initialRectangle.X, initialRectangle.Y, initialRectangle.Width, ParentForm.Height);
 						break;
 				}

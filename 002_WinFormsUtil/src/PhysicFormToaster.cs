@@ -116,8 +116,6 @@ namespace WinFormsUtil
                 bool appearing = Appearing;
                 bool bounced = false;
                 
-                Control.CheckForIllegalCrossThreadCalls = false;
-
                 if (appearing)
                 {
                     currentRectangle.Size = finalRectangle.Size;
@@ -148,7 +146,7 @@ namespace WinFormsUtil
                     // With a working area 1040 high, Top 400 and height 100, Height becomes 744
                     // and the end position is Y 1208. That is below the bounds, so the form
                     // finishes off screen.
-                    bounds.Height = Screen.GetWorkingArea(ParentForm).Height - bounds.Top + finalRectangle.Height + 64;
+                    bounds.Height = Screen.GetWorkingArea(ParentForm).Bottom - bounds.Top + finalRectangle.Height + 64;
                     finalRectangle.Y = bounds.Top + bounds.Height + 64;
                 }
 
@@ -212,10 +210,14 @@ namespace WinFormsUtil
 
                     currentRectangle.Location = new Point((int)location.X, (int)location.Y);
 
-                    Control.CheckForIllegalCrossThreadCalls = false;
-                    ParentForm.Location = currentRectangle.Location;
-                    ParentForm.Size = currentRectangle.Size;
-                    ParentForm.Opacity = currentOpacity;
+                    // This runs on the animation worker, so the form is moved on its own thread.
+                    if (ParentForm.IsHandleCreated)
+                        ParentForm.Invoke((MethodInvoker)delegate
+                        {
+                            ParentForm.Location = currentRectangle.Location;
+                            ParentForm.Size = currentRectangle.Size;
+                            ParentForm.Opacity = currentOpacity;
+                        });
 
                     // Lets the form repaint and process messages between frames.
                     Application.DoEvents();
@@ -223,13 +225,16 @@ namespace WinFormsUtil
                 }
                 while (!finished);
 
-                Control.CheckForIllegalCrossThreadCalls = false;
                 // The settled position rests against the floor, 5 px below the target, and is
                 // truncated to whole pixels. The form is therefore placed exactly at the final
                 // rectangle.
-                ParentForm.Location = finalRectangle.Location;
-                ParentForm.Size = finalRectangle.Size;
-                ParentForm.Opacity = finalOpacity;
+                if (ParentForm.IsHandleCreated)
+                    ParentForm.Invoke((MethodInvoker)delegate
+                    {
+                        ParentForm.Location = finalRectangle.Location;
+                        ParentForm.Size = finalRectangle.Size;
+                        ParentForm.Opacity = finalOpacity;
+                    });
             }
         }
     }
