@@ -166,34 +166,53 @@ namespace Tests
         public void ClickingTheExpanderCellExpandsAndCollapsesTheRowAroundItsChild()
         {
             var form = new Form();
-            var grid = new DataGridView { AllowUserToAddRows = false };
+            var grid = new DataGridView { AllowUserToAddRows = false, Width = 250 };
             form.Controls.Add(grid);
             var expander = new ExpanderDataGridViewColumn();
             var child = new TextBox { Multiline = true, Size = new Size(100, 60) };
             expander.ChildControl_Create += (s, e) => e.ChildControl = child;
-            grid.Columns.Add(expander);
+            int collapses = 0;
+            expander.ChildControl_Collapsed += (s, e) => collapses++;
             grid.Columns.Add("Name", "Name");
+            grid.Columns.Add(expander);
             grid.Rows.Add();
             grid.Rows.Add();
             var row = grid.Rows[0];
             int collapsedHeight = row.Height;
-            Action click = () => typeof(DataGridView).GetMethod("OnCellClick", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(grid, new object[] { new DataGridViewCellEventArgs(0, 0) });
+            Action<int> click = column => typeof(DataGridView).GetMethod("OnCellClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(grid, new object[] { new DataGridViewCellEventArgs(column, 0) });
 
             Assert.Null(ExpanderDataGridViewColumn.GetChildControl(row));
-            click();
+            click(1);
             Assert.Equal(collapsedHeight + 60, row.Height);
-            Assert.Equal(255, ((Bitmap)row.Cells[0].Value).GetPixel(4, 4).A);
+            Assert.Equal(255, ((Bitmap)row.Cells[1].Value).GetPixel(4, 4).A);
             Assert.Same(child, ExpanderDataGridViewColumn.GetChildControl(row));
+            form.Show();
+            Assert.True(UI.Pump(() => child.Parent.Visible));
+            Assert.True(child.Parent.Right <= grid.Right);
 
-            click();
+            click(1);
             Assert.Equal(collapsedHeight, row.Height);
-            Assert.Equal(0, ((Bitmap)row.Cells[0].Value).GetPixel(4, 4).A);
+            Assert.Equal(0, ((Bitmap)row.Cells[1].Value).GetPixel(4, 4).A);
+            expander.ExpandRow(1, false);
+            Assert.Equal(2, collapses);
 
             var copy = new DataGridView();
             ExpanderDataGridViewColumn.CloneDataGridView(grid, copy, true);
-            Assert.Equal(new[] { "", "Name" }, copy.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
+            Assert.Equal(new[] { "Name", "" }, copy.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
             Assert.Equal(2, copy.Rows.Cast<DataGridViewRow>().Count(r => !r.IsNewRow));
+
+            grid.Columns.Add(new ExpanderDataGridViewColumn());
+            click(2);
+            Assert.Equal(collapsedHeight, row.Height);
+
+            click(1);
+            var panel = child.Parent;
+            grid.Rows.RemoveAt(0);
+            Assert.True(panel.IsDisposed);
+            expander.ExpandRow(0, true);
+            grid.Rows.Clear();
+            Assert.Equal(new Control[] { grid }, form.Controls.Cast<Control>());
             form.Dispose();
         }
 

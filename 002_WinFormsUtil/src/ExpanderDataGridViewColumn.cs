@@ -22,18 +22,35 @@ namespace WinFormsUtil
     public event EventHandler<ChildControlEventArgs> ChildControl_Collapsed;
 
     /// <summary>
-    /// Handlers are added each time the column joins a grid and are never removed, so moving the
-    /// column between grids leaves the old grid still calling into it.
+    /// The grid the handlers are attached to, and the child panels made for its rows, so that
+    /// those of removed rows can be destroyed.
+    /// </summary>
+    DataGridView grid;
+    List<Panel> childPanels;
+
+    /// <summary>
+    /// Handlers are added each time the column joins a grid and removed from the grid it leaves.
     /// </summary>
     protected override void OnDataGridViewChanged()
     {
       base.OnDataGridViewChanged();
+
+      if (grid != null)
+      {
+        grid.Paint -= new PaintEventHandler(DataGridView_Paint);
+        grid.CellClick -= new DataGridViewCellEventHandler(DataGridView_CellClick);
+        grid.RowsAdded -= new DataGridViewRowsAddedEventHandler(DataGridView_RowsAdded);
+        grid.RowsRemoved -= new DataGridViewRowsRemovedEventHandler(DataGridView_RowsRemoved);
+      }
+      grid = this.DataGridView;
+      childPanels = new List<Panel>();
 
       if (this.DataGridView != null)
       {
         DataGridView.Paint += new PaintEventHandler(DataGridView_Paint);
         DataGridView.CellClick += new DataGridViewCellEventHandler(DataGridView_CellClick);
         DataGridView.RowsAdded += new DataGridViewRowsAddedEventHandler(DataGridView_RowsAdded);
+        DataGridView.RowsRemoved += new DataGridViewRowsRemovedEventHandler(DataGridView_RowsRemoved);
       }
     }
 
@@ -112,8 +129,8 @@ namespace WinFormsUtil
               // Translate the row display rectangle to become the child control cell rectangle by
               // covering from this cell to the end of the total column width.
               rowRect.X += (rowHeaderWidthForChildControlXOffset) + colXForChildControlXOffset;
-              rowRect.Width -= rowHeaderWidthForChildControlXOffset;
-              rowRect.Width = Math.Min(rowRect.Width, totalColumnWidth);
+              rowRect.Width -= rowHeaderWidthForChildControlXOffset + colXForChildControlXOffset;
+              rowRect.Width = Math.Min(rowRect.Width, totalColumnWidth - colXForChildControlXOffset);
 
               // Row is visible and expanded
               if ((rowRect.Top > 0 || rowRect.Height > 0) && tag.Expanded)
@@ -190,8 +207,23 @@ namespace WinFormsUtil
       Control child = CreateChildControl(row, parent);
 
       parent.Tag = child;
+      childPanels.Add(parent);
 
       return parent;
+    }
+
+    /// <summary>
+    /// Destroys the child panels that no row holds any more, once rows are removed or cleared.
+    /// </summary>
+    void DataGridView_RowsRemoved(object sender, DataGridViewRowsRemovedEventArgs e)
+    {
+      var kept = this.DataGridView.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[this.Index].Tag as ExpanderDataGridViewCellTag).Where(t => t != null).Select(t => t.ChildControl);
+      foreach (Panel panel in childPanels.Except(kept).ToList())
+      {
+        destroyChildPanel(e.RowIndex, panel);
+        panel.Dispose();
+        childPanels.Remove(panel);
+      }
     }
 
     /// <summary>
@@ -262,9 +294,8 @@ namespace WinFormsUtil
         {
           // Toggle the expanded state
           ExpanderDataGridViewCellTag tag = ic.Tag as ExpanderDataGridViewCellTag;
-          // The tag is not checked for null, so a cell in this column without an
-          // ExpanderDataGridViewCellTag throws here.
-          if (tag.ExpandEnabled)
+          // A cell in this column without an ExpanderDataGridViewCellTag is ignored.
+          if (tag != null && tag.ExpandEnabled)
             ExpandRow(ic.RowIndex, !tag.Expanded);
         }
       }
@@ -310,15 +341,15 @@ namespace WinFormsUtil
               else
               {
                 tag.Expanded = false;
-                // Collapsing a row that has never been expanded has no ChildControl yet; the
-                // exception this raises is caught and shown below.
-                tag.ChildControl.Visible = false;
+                // A row that has never been expanded has no ChildControl yet.
+                if (tag.ChildControl != null)
+                  tag.ChildControl.Visible = false;
                 ic.OwningRow.Height = ic.OwningRow.MinimumHeight;
 
                 // change icon
                 ic.Value = Resources.collapsed;
 
-                if (ChildControl_Collapsed != null) ChildControl_Collapsed(this, new ChildControlEventArgs(rowIndex, tag.ChildControl as Panel, tag.ChildControl.Tag as Control));
+                if (ChildControl_Collapsed != null) ChildControl_Collapsed(this, new ChildControlEventArgs(rowIndex, tag.ChildControl as Panel, tag.ChildControl == null ? null : tag.ChildControl.Tag as Control));
               }
             }
           }
