@@ -53,6 +53,7 @@ namespace WinFormsUtil
         if(components != null) {
           components.Dispose();
         }
+        ((IDisposable)this).Dispose();
       }
       base.Dispose( disposing );
     }
@@ -105,10 +106,13 @@ namespace WinFormsUtil
     }
 
     public void SetIcon(Icon i) {
-      DisposeIcons();
-      icons = new Icon[] { i };
-      currentIcon = 0;
-      if (notifyIcon != null) notifyIcon.Icon = icons[0];
+      // The lock keeps Tick from reading the frames while they are swapped.
+      lock (this) {
+        DisposeIcons();
+        icons = new Icon[] { i };
+        currentIcon = 0;
+        if (notifyIcon != null) notifyIcon.Icon = icons[0];
+      }
     }
     /// <summary>
     /// Takes ownership of the array; its icons are disposed on the next load or on disposal. An
@@ -116,18 +120,20 @@ namespace WinFormsUtil
     /// </summary>
     public void SetIcons(Icon[] ics) {
       if (!DesignMode) {
-        DisposeIcons();
-        this.icons = ics;
-        currentIcon=0;
-        if (icons.Length>0) {
-          if (notifyIcon!=null) notifyIcon.Icon = icons[0];
+        lock (this) {
+          DisposeIcons();
+          this.icons = ics;
+          currentIcon=0;
+          if (icons.Length>0) {
+            if (notifyIcon!=null) notifyIcon.Icon = icons[0];
+          }
+          if (timer != null) {
+            timer.Dispose();
+            timer = null;
+          }
+          // Ticks run on a thread-pool thread, not the UI thread.
+          timer = new Timer(Tick, null, interval, interval);
         }
-        if (timer != null) {
-          timer.Dispose();
-          timer = null;
-        }
-        // Ticks run on a thread-pool thread, not the UI thread.
-        timer = new Timer(Tick, null, interval, interval);
       }
     }
     public void SetIcons(Bitmap b) {
@@ -150,28 +156,31 @@ namespace WinFormsUtil
 
     private void Tick(object o) {
       if (!DesignMode) {
-        if (icons != null && icons.Length > 0) {
-          if (notifyIcon!=null) notifyIcon.Icon = icons[currentIcon];
-          currentIcon++;
-          // Wraps back to the first frame after the last one; with 4 frames the index goes
-          // 0,1,2,3,0.
-          if (icons == null || currentIcon >= icons.Length) currentIcon = 0;
+        lock (this) {
+          if (icons != null && icons.Length > 0) {
+            if (notifyIcon!=null) notifyIcon.Icon = icons[currentIcon];
+            currentIcon++;
+            // Wraps back to the first frame after the last one; with 4 frames the index goes
+            // 0,1,2,3,0.
+            if (icons == null || currentIcon >= icons.Length) currentIcon = 0;
+          }
         }
       }
     }
 
     private void DisposeIcons() {
-      if (icons != null) {
-        foreach (Icon i in icons) i.Dispose();
+      lock (this) {
+        if (icons != null) {
+          foreach (Icon i in icons) i.Dispose();
+        }
+        icons = null;
       }
-      icons = null;
     }
 
     #region IDisposable Members
 
     /// <summary>
-    /// Explicit IDisposable hides Component.Dispose(), so only a call through the interface stops
-    /// the timer and frees the icons.
+    /// Stops the timer and frees the icons; Component.Dispose() runs it too.
     /// </summary>
     void IDisposable.Dispose() {
       if (timer != null) {
