@@ -113,15 +113,16 @@ namespace WinFormsUtil
 				// Paints the sky band as a vertical gradient from BackColor at the top to
 				// HorizontSkyColor at HorizontY; the band is skipped when HorizontY is zero or
 				// negative or the two colors match.
-				LinearGradientBrush gBrush = new LinearGradientBrush(new Point(0, 0), new Point(0, HorizontY), BackColor, HorizontSkyColor);
-				e.Graphics.FillRectangle(gBrush, new Rectangle(0, 0, Width, HorizontY));
+				using (LinearGradientBrush gBrush = new LinearGradientBrush(new Point(0, 0), new Point(0, HorizontY), BackColor, HorizontSkyColor))
+					e.Graphics.FillRectangle(gBrush, new Rectangle(0, 0, Width, HorizontY));
 			}
 
 			Rectangle glassRectangle = new Rectangle(0, HorizontY, this.Width, this.Height);
 			// The clip stays set after this method, so any later background drawing is limited to
 			// the glass area below the horizon.
 			e.Graphics.SetClip(glassRectangle);
-			e.Graphics.FillRectangle(new SolidBrush(GlassColor), glassRectangle);
+			using (SolidBrush brush = new SolidBrush(GlassColor))
+				e.Graphics.FillRectangle(brush, glassRectangle);
 		}
 
 		/// <summary>
