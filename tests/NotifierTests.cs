@@ -129,7 +129,9 @@ namespace Tests
             Assert.Equal("2 of 3", count.Text);
             Assert.True(prev.Enabled && next.Enabled);
 
+            var rolling = (WinFormsUtil.SimpleTimer)typeof(NewMessageForm).GetField("st", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
             form = Show(new Message { From = "D", Subject = "read", Unread = false, Received = received });
+            Assert.True(rolling.Disposed);
             Assert.False(ShowsUnreadEnvelope(form));
             Assert.Equal("1 of 1", form.Controls["lblCount"].Text);
         }

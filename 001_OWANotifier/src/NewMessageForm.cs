@@ -47,6 +47,10 @@ namespace OWANotifier
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                this.st.Dispose();
+            }
             base.Dispose(disposing);
         }
 
