@@ -129,7 +129,7 @@ namespace Tests
             Assert.Equal("2 of 3", count.Text);
             Assert.True(prev.Enabled && next.Enabled);
 
-            var rolling = (WinFormsUtil.SimpleTimer)typeof(NewMessageForm).GetField("st", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            var rolling = (WinFormsUtil.SimpleTimer)typeof(NewMessageForm).GetField("rollTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
             form = Show(new Message { From = "D", Subject = "read", Unread = false, Received = received });
             Assert.True(rolling.Disposed);
             Assert.False(ShowsUnreadEnvelope(form));

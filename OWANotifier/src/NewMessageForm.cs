@@ -20,7 +20,7 @@ namespace OWANotifier
         
         private LinkLabel lnkOpen;
         private PictureBox pic;
-        private Label label2;
+        private Label lblFromCaption;
         private Label lblSubject;
         private Label lblFrom;
         private Label lblCount;
@@ -39,7 +39,7 @@ namespace OWANotifier
         private PictureBox pictureBox1;
         private LinkLabel lnkPrev;
         private LinkLabel lnkNext;
-        private SimpleTimer st = new SimpleTimer();
+        private SimpleTimer rollTimer = new SimpleTimer();
 
         protected override void Dispose(bool disposing)
         {
@@ -49,7 +49,7 @@ namespace OWANotifier
             }
             if (disposing)
             {
-                this.st.Dispose();
+                this.rollTimer.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -64,7 +64,7 @@ namespace OWANotifier
             this.components = new Container();
             this.lnkOpen = new LinkLabel();
             this.pic = new PictureBox();
-            this.label2 = new Label();
+            this.lblFromCaption = new Label();
             this.lblSubject = new Label();
             this.lblFrom = new Label();
             this.lblCount = new Label();
@@ -116,14 +116,14 @@ namespace OWANotifier
             this.pic.TabStop = false;
             this.pic.DoubleClick += new System.EventHandler(this.NewMessageForm_DoubleClick);
             this.pic.Click += new EventHandler(this.pic_Click);
-            this.label2.AutoSize = true;
-            this.label2.Font = new Font("Microsoft Sans Serif", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            this.label2.Location = new Point(100, 32);
-            this.label2.Name = "label2";
-            this.label2.Size = new Size(33, 13);
-            this.label2.TabIndex = 4;
-            this.label2.Text = "From:";
-            this.label2.DoubleClick += new System.EventHandler(this.NewMessageForm_DoubleClick);
+            this.lblFromCaption.AutoSize = true;
+            this.lblFromCaption.Font = new Font("Microsoft Sans Serif", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            this.lblFromCaption.Location = new Point(100, 32);
+            this.lblFromCaption.Name = "lblFromCaption";
+            this.lblFromCaption.Size = new Size(33, 13);
+            this.lblFromCaption.TabIndex = 4;
+            this.lblFromCaption.Text = "From:";
+            this.lblFromCaption.DoubleClick += new System.EventHandler(this.NewMessageForm_DoubleClick);
             // 
             // lblSubject
             // 
@@ -308,7 +308,7 @@ namespace OWANotifier
             this.Controls.Add(this.lblCount);
             this.Controls.Add(this.lblFrom);
             this.Controls.Add(this.lblSubject);
-            this.Controls.Add(this.label2);
+            this.Controls.Add(this.lblFromCaption);
             this.Controls.Add(this.pic);
             this.Controls.Add(this.lnkOpen);
             this.Controls.Add(this.lblReceived);
@@ -350,20 +350,20 @@ namespace OWANotifier
             // The popup stays one tick per message plus two, so with a 2 second interval and 3
             // messages it closes after about 10 seconds.
             this.waitToClose = this.bindingSource.Count + 2;
-            this.st.Interval = 2000;
-            this.st.Tick += new EventHandler(this.st_Tick);
-            this.st.Start();
+            this.rollTimer.Interval = 2000;
+            this.rollTimer.Tick += new EventHandler(this.rollTimer_Tick);
+            this.rollTimer.Start();
         }
 
         /// <summary>
         /// Counts only while the toaster is fully shown, so the slide-in and slide-out time does
         /// not use up the countdown.
         /// </summary>
-        private void st_Tick(object sender, EventArgs e)
+        private void rollTimer_Tick(object sender, EventArgs e)
         {
             // The timer ticks on its own thread; the bound controls are moved on the form's thread.
             if (this.InvokeRequired)
-                this.BeginInvoke(new EventHandler(this.st_Tick), sender, e);
+                this.BeginInvoke(new EventHandler(this.rollTimer_Tick), sender, e);
             else if (this.FormToaster.CompletelyShown)
             {
                 // The close countdown is checked before the roll countdown, so the form closes on
