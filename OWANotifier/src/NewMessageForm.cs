@@ -85,7 +85,7 @@ namespace OWANotifier
             this.bindingSource = new BindingSource(this.components);
             
             ((ISupportInitialize)(this.pic)).BeginInit();
-            ((ISupportInitialize)(this.FormToaster)).BeginInit();
+            this.FormToaster.BeginInit();
             ((ISupportInitialize)(this.picAttachment)).BeginInit();
             ((ISupportInitialize)(this.pictureBox1)).BeginInit();
             ((ISupportInitialize)(this.bindingSource)).BeginInit();
@@ -114,65 +114,65 @@ namespace OWANotifier
             this.pic.SizeMode = PictureBoxSizeMode.Zoom;
             this.pic.TabIndex = 2;
             this.pic.TabStop = false;
-            this.pic.DoubleClick += new System.EventHandler(this.NewMessageForm_DoubleClick);
+            this.pic.DoubleClick += new EventHandler(this.NewMessageForm_DoubleClick);
             this.pic.Click += new EventHandler(this.pic_Click);
             this.lblFromCaption.AutoSize = true;
-            this.lblFromCaption.Font = new Font("Microsoft Sans Serif", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            this.lblFromCaption.Font = new Font("Microsoft Sans Serif", 8.25F, FontStyle.Regular, GraphicsUnit.Point, 0);
             this.lblFromCaption.Location = new Point(100, 32);
             this.lblFromCaption.Name = "lblFromCaption";
             this.lblFromCaption.Size = new Size(33, 13);
             this.lblFromCaption.TabIndex = 4;
             this.lblFromCaption.Text = "From:";
-            this.lblFromCaption.DoubleClick += new System.EventHandler(this.NewMessageForm_DoubleClick);
+            this.lblFromCaption.DoubleClick += new EventHandler(this.NewMessageForm_DoubleClick);
             // 
             // lblSubject
             // 
             this.lblSubject.DataBindings.Add(new Binding("Text", this.bindingSource, "Subject", true));
-            this.lblSubject.Font = new Font("Microsoft Sans Serif", 9.75F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
+            this.lblSubject.Font = new Font("Microsoft Sans Serif", 9.75F, FontStyle.Bold, GraphicsUnit.Point, 0);
             this.lblSubject.Location = new Point(94, 45);
             this.lblSubject.Name = "lblSubject";
             this.lblSubject.Size = new Size(284, 37);
             this.lblSubject.TabIndex = 5;
             this.lblSubject.Text = "No Subject";
             this.lblSubject.UseMnemonic = false;
-            this.lblSubject.DoubleClick += new System.EventHandler(this.NewMessageForm_DoubleClick);
+            this.lblSubject.DoubleClick += new EventHandler(this.NewMessageForm_DoubleClick);
             // 
             // lblFrom
             // 
             this.lblFrom.AutoSize = true;
             this.lblFrom.DataBindings.Add(new Binding("Text", this.bindingSource, "From", true));
-            this.lblFrom.Font = new Font("Microsoft Sans Serif", 8.25F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
+            this.lblFrom.Font = new Font("Microsoft Sans Serif", 8.25F, FontStyle.Bold, GraphicsUnit.Point, 0);
             this.lblFrom.Location = new Point(139, 32);
             this.lblFrom.Name = "lblFrom";
             this.lblFrom.Size = new Size(59, 13);
             this.lblFrom.TabIndex = 6;
             this.lblFrom.Text = "Someone";
             this.lblFrom.UseMnemonic = false;
-            this.lblFrom.DoubleClick += new System.EventHandler(this.NewMessageForm_DoubleClick);
+            this.lblFrom.DoubleClick += new EventHandler(this.NewMessageForm_DoubleClick);
             // 
             // lblCount
             // 
-            this.lblCount.Font = new Font("Microsoft Sans Serif", 9.75F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
+            this.lblCount.Font = new Font("Microsoft Sans Serif", 9.75F, FontStyle.Bold, GraphicsUnit.Point, 0);
             this.lblCount.Location = new Point(286, 5);
             this.lblCount.Name = "lblCount";
             this.lblCount.Size = new Size(76, 16);
             this.lblCount.TabIndex = 7;
             this.lblCount.Text = "1 of 13";
             this.lblCount.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
-            this.lblCount.DoubleClick += new System.EventHandler(this.NewMessageForm_DoubleClick);
+            this.lblCount.DoubleClick += new EventHandler(this.NewMessageForm_DoubleClick);
             // 
             // lblReceived
             // 
-            this.lblReceived.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Right)));
+            this.lblReceived.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             this.lblReceived.DataBindings.Add(new Binding("Text", this.bindingSource, "Received", true, DataSourceUpdateMode.OnValidation, null, "M"));
-            this.lblReceived.Font = new Font("Microsoft Sans Serif", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            this.lblReceived.Font = new Font("Microsoft Sans Serif", 8.25F, FontStyle.Regular, GraphicsUnit.Point, 0);
             this.lblReceived.Location = new Point(307, 32);
             this.lblReceived.Name = "lblReceived";
             this.lblReceived.Size = new Size(86, 13);
             this.lblReceived.TabIndex = 8;
             this.lblReceived.Text = "2 Feb";
             this.lblReceived.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
-            this.lblReceived.DoubleClick += new System.EventHandler(this.NewMessageForm_DoubleClick);
+            this.lblReceived.DoubleClick += new EventHandler(this.NewMessageForm_DoubleClick);
             // 
             // FormToaster
             // 
@@ -318,10 +318,10 @@ namespace OWANotifier
             this.ShowInTaskbar = false;
             this.Text = "Mail";
             this.TopMost = true;
-            this.Load += new System.EventHandler(this.NewMessageForm_Load);
-            this.DoubleClick += new System.EventHandler(this.NewMessageForm_DoubleClick);
+            this.Load += new EventHandler(this.NewMessageForm_Load);
+            this.DoubleClick += new EventHandler(this.NewMessageForm_DoubleClick);
             ((ISupportInitialize)(this.pic)).EndInit();
-            ((ISupportInitialize)(this.FormToaster)).EndInit();
+            this.FormToaster.EndInit();
             ((ISupportInitialize)(this.picAttachment)).EndInit();
             ((ISupportInitialize)(this.pictureBox1)).EndInit();
             ((ISupportInitialize)(this.bindingSource)).EndInit();
