@@ -38,17 +38,12 @@ namespace OWANotifier
         /// <value>The password.</value>
         public string Password { get; set; }
 
-        public OWAMessageListRequest()
-        {
-        }
-
         /// <summary>
         /// Requests this instance.
         /// </summary>
         /// <returns>IList{Message}.</returns>
         public IList<Message> Request()
         {
-            DataSet ds = null;
             var webRequest = (HttpWebRequest)WebRequest.Create(this.Uri);
             if (!string.IsNullOrEmpty(this.X509CertificateFilename))
             {
@@ -58,97 +53,84 @@ namespace OWANotifier
             webRequest.PreAuthenticate = true;
             webRequest.Credentials = new NetworkCredential(this.User, this.Password, this.Domain);
             webRequest.CookieContainer = new CookieContainer();
-            IList<Message> l;
-            try
+            string text;
+            using (var webResponse = webRequest.GetResponse())
             {
-
-                string text;
-                using (var webResponse = webRequest.GetResponse())
+                using (var stream = new StreamReader(webResponse.GetResponseStream()))
                 {
-                    using (var stream = new StreamReader(webResponse.GetResponseStream()))
-                    {
-                        text = stream.ReadToEnd();
-                    }
+                    text = stream.ReadToEnd();
                 }
-
-                // The message list is taken to be the first table that follows a blank line in the
-                // page; if none is found, startOfTable is -1 and the Substring below throws.
-                int startOfTable = text.IndexOf("\r\n\r\n<TABLE");
-                // Converts the end index into a length for Substring, e.g. a table starting at 100
-                // whose closing tag starts at 500 gives 500 + 8 - 100 = 408.
-                int endOfTable = text.IndexOf("</TABLE>", startOfTable + 1) + "</TABLE>".Length - startOfTable;
-                text = text.Substring(startOfTable, endOfTable);
-                ds = HtmlTableParser.TableToDataSet(text, false);
-
-                var dt = ds.Tables[0];
-                // The first five columns get fixed names by position; the From, Subject, Received
-                // and Size columns read later must already carry those names from the table
-                // itself.
-                dt.Columns[0].ColumnName = "Link";
-                dt.Columns[1].ColumnName = "Importance";
-                dt.Columns[2].ColumnName = "Status";
-                dt.Columns[3].ColumnName = "Flag";
-                dt.Columns[4].ColumnName = "Attachments";
-
-                // The status, importance and attachment cells are reduced to fixed markers because
-                // the Message mapping below compares against exactly these strings.
-                foreach (DataRow dr in dt.Rows)
-                {
-                    if (dr[2].ToString().Contains("msg-unread"))
-                        dr[2] = "unread";
-                    else
-                        dr[2] = "";
-
-                    if (dr[1].ToString().Contains("imp-high"))
-                        dr[1] = "high";
-                    else
-                        dr[1] = "";
-
-                    if (dr[4].ToString().Contains("paperclip"))
-                        dr[4] = "attachments";
-                    else
-                        dr[4] = "";
-
-                    var re = new Regex("href=\\\"Inbox/.*Cmd=open\\\"");
-                    if (re.Match(dr[6].ToString()).Success)
-                    {         
-                        // Pulls the relative Inbox link out of the seventh cell's markup, dropping
-                        // "href=" and the quotes, then resolves it one level above the request
-                        // URI.
-                        dr[0] = re.Match(dr[6].ToString()).Value.Substring("href=".Length).Trim(new char[] { '"' });
-                        dr[0] = new Uri(this.Uri, "..\\" + dr[0].ToString()).ToString();
-                    }
-
-                    // Strips the markup from every cell, including those already rewritten, so the
-                    // values passed to Message are plain text.
-                    for (int i = 0; i < dr.ItemArray.Length; i++)
-                    {
-                        dr[i] = HtmlTableParser.ParsePlainText(dr[i].ToString());
-                    }
-                }
-
-
-                // Newest messages come first; DateTime.Parse uses the current culture, so an
-                // unparsable Received value throws and no list is returned.
-                l = new BindingList<Message>(dt.AsEnumerable().Select(dr =>
-                                          new Message()
-                    {
-                        Unread = dr["Status"].ToString() == "unread",
-                        HasAttachments = dr["Attachments"].ToString() == "attachments",
-                        From = dr["From"].ToString(),
-                        Subject = dr["Subject"].ToString(),
-                        Importance = dr["Importance"].ToString(),
-                        Received = DateTime.Parse(dr["Received"].ToString()),
-                        Size = dr["Size"].ToString(),
-                        Url = dr["Link"].ToString()
-                    }).OrderByDescending(m => m.Received).ToList());
-            }
-            catch (Exception)
-            {
-                throw;
             }
 
-            return l;
+            // The message list is taken to be the first table that follows a blank line in the
+            // page; if none is found, startOfTable is -1 and the Substring below throws.
+            int startOfTable = text.IndexOf("\r\n\r\n<TABLE");
+            // Converts the end index into a length for Substring, e.g. a table starting at 100
+            // whose closing tag starts at 500 gives 500 + 8 - 100 = 408.
+            int lengthOfTable = text.IndexOf("</TABLE>", startOfTable + 1) + "</TABLE>".Length - startOfTable;
+            text = text.Substring(startOfTable, lengthOfTable);
+            var dt = HtmlTableParser.TableToDataSet(text, false).Tables[0];
+            // The first five columns get fixed names by position; the From, Subject, Received
+            // and Size columns read later must already carry those names from the table
+            // itself.
+            dt.Columns[0].ColumnName = "Link";
+            dt.Columns[1].ColumnName = "Importance";
+            dt.Columns[2].ColumnName = "Status";
+            dt.Columns[3].ColumnName = "Flag";
+            dt.Columns[4].ColumnName = "Attachments";
+
+            // The status, importance and attachment cells are reduced to fixed markers because
+            // the Message mapping below compares against exactly these strings.
+            foreach (DataRow dr in dt.Rows)
+            {
+                if (dr[2].ToString().Contains("msg-unread"))
+                    dr[2] = "unread";
+                else
+                    dr[2] = "";
+
+                if (dr[1].ToString().Contains("imp-high"))
+                    dr[1] = "high";
+                else
+                    dr[1] = "";
+
+                if (dr[4].ToString().Contains("paperclip"))
+                    dr[4] = "attachments";
+                else
+                    dr[4] = "";
+
+                var re = new Regex("href=\\\"Inbox/.*Cmd=open\\\"");
+                if (re.Match(dr[6].ToString()).Success)
+                {         
+                    // Pulls the relative Inbox link out of the seventh cell's markup, dropping
+                    // "href=" and the quotes, then resolves it one level above the request
+                    // URI.
+                    dr[0] = re.Match(dr[6].ToString()).Value.Substring("href=".Length).Trim('"');
+                    dr[0] = new Uri(this.Uri, "..\\" + dr[0].ToString()).ToString();
+                }
+
+                // Strips the markup from every cell, including those already rewritten, so the
+                // values passed to Message are plain text.
+                for (int i = 0; i < dr.ItemArray.Length; i++)
+                {
+                    dr[i] = HtmlTableParser.ParsePlainText(dr[i].ToString());
+                }
+            }
+
+
+            // Newest messages come first; DateTime.Parse uses the current culture, so an
+            // unparsable Received value throws and no list is returned.
+            return new BindingList<Message>(dt.AsEnumerable().Select(dr =>
+                                      new Message()
+                {
+                    Unread = dr["Status"].ToString() == "unread",
+                    HasAttachments = dr["Attachments"].ToString() == "attachments",
+                    From = dr["From"].ToString(),
+                    Subject = dr["Subject"].ToString(),
+                    Importance = dr["Importance"].ToString(),
+                    Received = DateTime.Parse(dr["Received"].ToString()),
+                    Size = dr["Size"].ToString(),
+                    Url = dr["Link"].ToString()
+                }).OrderByDescending(m => m.Received).ToList());
         }
     }
 }
