@@ -289,14 +289,14 @@ namespace WinFormsUtil
     {
       if (e.ColumnIndex == this.Index && e.RowIndex >= 0)
       {
-        DataGridViewImageCell ic = this.DataGridView[e.ColumnIndex, e.RowIndex] as DataGridViewImageCell;
-        if (ic != null)
+        DataGridViewImageCell cell = this.DataGridView[e.ColumnIndex, e.RowIndex] as DataGridViewImageCell;
+        if (cell != null)
         {
           // Toggle the expanded state
-          ExpanderDataGridViewCellTag tag = ic.Tag as ExpanderDataGridViewCellTag;
+          ExpanderDataGridViewCellTag tag = cell.Tag as ExpanderDataGridViewCellTag;
           // A cell in this column without an ExpanderDataGridViewCellTag is ignored.
           if (tag != null && tag.ExpandEnabled)
-            ExpandRow(ic.RowIndex, !tag.Expanded);
+            ExpandRow(cell.RowIndex, !tag.Expanded);
         }
       }
     }
@@ -311,10 +311,10 @@ namespace WinFormsUtil
       {
         if (rowIndex >= 0)
         {
-          DataGridViewImageCell ic = this.DataGridView[this.Index, rowIndex] as DataGridViewImageCell;
-          if (ic != null)
+          DataGridViewImageCell cell = this.DataGridView[this.Index, rowIndex] as DataGridViewImageCell;
+          if (cell != null)
           {
-            ExpanderDataGridViewCellTag tag = ic.Tag as ExpanderDataGridViewCellTag;
+            ExpanderDataGridViewCellTag tag = cell.Tag as ExpanderDataGridViewCellTag;
             if (tag != null)
             {
               // Toggle the expanded state
@@ -327,14 +327,14 @@ namespace WinFormsUtil
                 {
                   // Created here, not just at paint time, so its height is known before the row is
                   // resized.
-                  tag.ChildControl = createChildPanel(ic.RowIndex);
+                  tag.ChildControl = createChildPanel(cell.RowIndex);
                   tag.ChildControl.Visible = false;
                 }
 
-                ic.OwningRow.Height = ic.OwningRow.MinimumHeight + tag.ChildControl.Height;
+                cell.OwningRow.Height = cell.OwningRow.MinimumHeight + tag.ChildControl.Height;
 
                 // change icon
-                ic.Value = Resources.expanded;
+                cell.Value = Resources.expanded;
 
                 if (ChildControl_Expanded != null) ChildControl_Expanded(this, new ChildControlEventArgs(rowIndex, tag.ChildControl as Panel, tag.ChildControl.Tag as Control));
               }
@@ -344,10 +344,10 @@ namespace WinFormsUtil
                 // A row that has never been expanded has no ChildControl yet.
                 if (tag.ChildControl != null)
                   tag.ChildControl.Visible = false;
-                ic.OwningRow.Height = ic.OwningRow.MinimumHeight;
+                cell.OwningRow.Height = cell.OwningRow.MinimumHeight;
 
                 // change icon
-                ic.Value = Resources.collapsed;
+                cell.Value = Resources.collapsed;
 
                 if (ChildControl_Collapsed != null) ChildControl_Collapsed(this, new ChildControlEventArgs(rowIndex, tag.ChildControl as Panel, tag.ChildControl == null ? null : tag.ChildControl.Tag as Control));
               }

@@ -355,8 +355,8 @@ namespace WinFormsUtil
 
 			// Lets pending messages run before the worker starts animating the form.
 			Application.DoEvents();
-			Thread closeThread = new Thread(new ThreadStart(showForm));
-			closeThread.Start();
+			Thread showThread = new Thread(new ThreadStart(showForm));
+			showThread.Start();
 		}
 
 		private void checkAutoClose()

@@ -146,9 +146,9 @@ namespace WinFormsUtil
         int numAniFrames = b.Width / 16;
         Icon[] icons = new Icon[numAniFrames];
         for (int i = 0; i < numAniFrames; i++) {
-          Bitmap bb = b.Clone(new Rectangle(i * 16, yOffset, 16, 16), System.Drawing.Imaging.PixelFormat.Undefined);
+          Bitmap frame = b.Clone(new Rectangle(i * 16, yOffset, 16, 16), System.Drawing.Imaging.PixelFormat.Undefined);
           // The HICON from GetHicon is wrapped, not copied, and the clone is not disposed.
-          icons[i] = Icon.FromHandle(bb.GetHicon());
+          icons[i] = Icon.FromHandle(frame.GetHicon());
         }
         SetIcons(icons);
       }

@@ -130,7 +130,7 @@ namespace WinFormsUtil
                 location.X = currentRectangle.Location.X;
                 location.Y = currentRectangle.Location.Y;
 
-                PointF accelerationforce = new PointF();
+                PointF accelerationForce = new PointF();
 
                 // Bounds are one pixel wider on each side than the final rectangle, 300 px taller
                 // above and 5 px deeper below. For a final rectangle at Y 700 with height 100, Top
@@ -158,21 +158,21 @@ namespace WinFormsUtil
                 do
                 {
                     // Make forces sums to zero
-                    accelerationforce.X = 0;
+                    accelerationForce.X = 0;
                     // Constant downward pull of 600 px/s², with friction opposing 1% of the speed
                     // on each axis. Starting upward at 520 px/s, the form rises about 225 px (520²
                     // / 1200) before falling back, which stays inside the 300 px margin above the
                     // target.
-                    accelerationforce.Y = 600;
+                    accelerationForce.Y = 600;
 
                     // Traslational force
-                    accelerationforce.X += -speed.X * friction;
-                    accelerationforce.Y += -speed.Y * friction;
+                    accelerationForce.X += -speed.X * friction;
+                    accelerationForce.Y += -speed.Y * friction;
 
                     // Calculate new window speed
                     double t = animationDelay / 1000F;
-                    speed.X += (float)(accelerationforce.X * t);
-                    speed.Y += (float)(accelerationforce.Y * t);
+                    speed.X += (float)(accelerationForce.X * t);
+                    speed.Y += (float)(accelerationForce.Y * t);
 
                     // Calculate new window position
                     location.X += (float)(speed.X * t);
@@ -189,11 +189,11 @@ namespace WinFormsUtil
                         {
                             if (location.Y + currentRectangle.Height > bounds.Top + bounds.Height)
                             {
-                                int _bottom = bounds.Top + bounds.Height - currentRectangle.Height;
+                                int bottom = bounds.Top + bounds.Height - currentRectangle.Height;
                                 // Overshoot is mirrored back above the floor. A bottom edge at 810
                                 // with the floor at 805 ends at 800, and the speed is reversed and
                                 // kept at 60%.
-                                location.Y = _bottom - (location.Y - _bottom);
+                                location.Y = bottom - (location.Y - bottom);
                                 speed.Y = -Math.Abs(speed.Y) * cushion;
                             }
                         }

@@ -45,7 +45,7 @@ namespace WinFormsUtil
         /// <summary>
         /// One shared tray per position, created on first request by Get.
         /// </summary>
-        private static List<ToasterTray> toasters;
+        private static List<ToasterTray> trays;
 
         /// <summary>
         /// For corner trays the order follows TrayOffset, because NewToaster inserts each toaster
@@ -70,17 +70,17 @@ namespace WinFormsUtil
         {
             // Returns the existing tray for this position, or creates and registers a new one.
             // Repeated calls with one position share a tray.
-            if (toasters == null) toasters = new List<ToasterTray>();
-            foreach (ToasterTray tray in toasters)
+            if (trays == null) trays = new List<ToasterTray>();
+            foreach (ToasterTray tray in trays)
             {
                 if (tray.Position == position) return tray;
             }
             
-            ToasterTray toaster = new ToasterTray(position);
+            ToasterTray newTray = new ToasterTray(position);
 
-            toasters.Add(toaster);
+            trays.Add(newTray);
 
-            return toaster;
+            return newTray;
         }
 
         public int bottomLeftOffset = 0;
