@@ -294,16 +294,11 @@ namespace WinFormsUtil
 		/// <param name="pt">The point.</param>
 		public GraphicShadowItem GetItemAtPoint(Point pt)
 		{
-			GraphicShadowItem item;
-			using (List<GraphicShadowItem>.Enumerator enumerator = GraphicItems.GetEnumerator())
+			foreach (GraphicShadowItem item in GraphicItems)
 			{
-				while (enumerator.MoveNext())
+				if (item.Bounds.Contains(pt))
 				{
-					item = enumerator.Current;
-					if (item.Bounds.Contains(pt))
-					{
-						return item;
-					}
+					return item;
 				}
 			}
 			return null;
