@@ -83,20 +83,20 @@ namespace OWANotifier
             // the Message mapping below compares against exactly these strings.
             foreach (DataRow dr in dt.Rows)
             {
-                if (dr[2].ToString().Contains("msg-unread"))
-                    dr[2] = "unread";
+                if (dr["Status"].ToString().Contains("msg-unread"))
+                    dr["Status"] = "unread";
                 else
-                    dr[2] = "";
+                    dr["Status"] = "";
 
-                if (dr[1].ToString().Contains("imp-high"))
-                    dr[1] = "high";
+                if (dr["Importance"].ToString().Contains("imp-high"))
+                    dr["Importance"] = "high";
                 else
-                    dr[1] = "";
+                    dr["Importance"] = "";
 
-                if (dr[4].ToString().Contains("paperclip"))
-                    dr[4] = "attachments";
+                if (dr["Attachments"].ToString().Contains("paperclip"))
+                    dr["Attachments"] = "attachments";
                 else
-                    dr[4] = "";
+                    dr["Attachments"] = "";
 
                 var re = new Regex("href=\\\"Inbox/.*Cmd=open\\\"");
                 if (re.Match(dr[6].ToString()).Success)
@@ -104,8 +104,8 @@ namespace OWANotifier
                     // Pulls the relative Inbox link out of the seventh cell's markup, dropping
                     // "href=" and the quotes, then resolves it one level above the request
                     // URI.
-                    dr[0] = re.Match(dr[6].ToString()).Value.Substring("href=".Length).Trim('"');
-                    dr[0] = new Uri(this.Uri, "..\\" + dr[0].ToString()).ToString();
+                    dr["Link"] = re.Match(dr[6].ToString()).Value.Substring("href=".Length).Trim('"');
+                    dr["Link"] = new Uri(this.Uri, "..\\" + dr["Link"].ToString()).ToString();
                 }
 
                 // Strips the markup from every cell, including those already rewritten, so the
